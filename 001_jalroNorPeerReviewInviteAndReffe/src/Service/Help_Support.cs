@@ -1,6 +1,5 @@
 using jalroNor.PeerReview.InviteAndReffer.Applications.Interface;
 using jalroNor.PeerReview.InviteAndReffer.Domain.Model;
-using jalroNor.PeerReview.InviteAndReffer.Infrastructure.Implementation;
 using System.Collections.Generic;
 
 namespace jalroNor.PeerReview.InviteAndReffer.Applications.Service

@@ -136,7 +136,7 @@ namespace jalroNor.PeerReview.InviteAndReffer.Infrastructure.Repositories
                         {
                             UserId=Convert.ToInt32(reader["UserId"] != DBNull.Value ? reader["UserId"].ToString() : null),
                             DateInvited=Convert.ToDateTime(reader ["DateInvited"] != DBNull.Value ? reader["DateInvited"].ToString() : null),
-                            DateJoined=Convert.ToDateTime(reader ["DateInvited"] != DBNull.Value ? reader["DateInvited"].ToString() : null),
+                            DateJoined=Convert.ToDateTime(reader ["DateJoined"] != DBNull.Value ? reader["DateJoined"].ToString() : null),
                             Email=Convert.ToString(reader["Email"] != DBNull.Value ? reader["Email"].ToString() : null),
                             PointEarned= Convert.ToString(reader["PointEarned"] != DBNull.Value ? reader["PointEarned"].ToString() : null),
                             Status= Convert.ToString(reader["Status"] != DBNull.Value ? reader["Status"].ToString() : null),

@@ -132,7 +132,7 @@ namespace jalroNor.PeerReview.InviteAndReffer.Infrastructure.Repositories
             {
                 Host = MailConfig.Smtphost,
                 Port = MailConfig.Smtpport,
-                EnableSsl = MailConfig.EnableSsl,
+                EnableSsl = MailConfig.Enablessl,
                 UseDefaultCredentials = false,
                 Credentials = new NetworkCredential(MailConfig.Frommail, MailConfig.password,  MailConfig.senderdisplay)
             };

@@ -1,4 +1,6 @@
+using jalroNor.PeerReview.InviteAndReffer.Infrastructure.Database.Configuration;
 using Microsoft.AspNetCore.Mvc.Testing;
+using Microsoft.Data.SqlClient;
 using SqlServerStandIn;
 using Xunit;
 
@@ -8,7 +10,7 @@ public class HostFixture : WebApplicationFactory<Program>
 {
     public HostFixture()
     {
-        TdsServer.Start(1433);
+        TdsServer.Start(int.Parse(new SqlConnectionStringBuilder(Config.connection).DataSource.Split(',')[1]));
     }
 }
 

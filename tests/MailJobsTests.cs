@@ -33,8 +33,12 @@ public class MailJobsTests(HostFixture host)
     public async Task HelpSupportMailComesFromTheDisplayName()
     {
         using var smtp = SimpleSmtpServer.Start(MailConfig.SmtpPort);
+        // Only the singular "EmailSetting" section is needed for this mail.
+        string invitesSsl = MailConfig.config["EmailSettings:EnableSsl"];
+        MailConfig.config["EmailSettings:EnableSsl"] = null;
 
         var answer = await client.PostAsync("/api/HelpSupport/SendEmail?emailId=author@example.org&userName=Ann%20Lee", null);
+        MailConfig.config["EmailSettings:EnableSsl"] = invitesSsl;
 
         answer.EnsureSuccessStatusCode();
         var mail = Assert.Single(smtp.ReceivedEmail);

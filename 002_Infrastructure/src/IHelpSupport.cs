@@ -9,7 +9,7 @@ public interface IHelpSupport
     string AddHelpSupport(DtoHelpSupport dto);
     List<DtoHelpSupport>GetHelpSupport(int userId);
     /// <summary>
-    /// Returns nothing; send failures are not reported to the caller.
+    /// Returns nothing; send failures are thrown to the caller.
     /// </summary>
     void SendEmail(string emailId, string UserName);
 

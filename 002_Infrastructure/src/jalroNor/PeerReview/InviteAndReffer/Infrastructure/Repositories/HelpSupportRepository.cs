@@ -128,7 +128,7 @@ namespace jalroNor.PeerReview.InviteAndReffer.Infrastructure.Repositories
 
             // The third NetworkCredential argument is the domain, and here it is filled with the
             // sender display name.
-            var smtp = new SmtpClient
+            using var smtp = new SmtpClient
             {
                 Host = MailConfig.Smtphost,
                 Port = MailConfig.Smtpport,
@@ -146,13 +146,14 @@ namespace jalroNor.PeerReview.InviteAndReffer.Infrastructure.Repositories
 
             try
             {
-                // Send failures are only written to the console; the caller gets no signal.
+                // Send failures are written to the console and thrown on to the caller.
                 smtp.Send(mail);
                 Console.WriteLine("Email sent successfully.");
             }
             catch (Exception ex)
             {
                 Console.WriteLine("Email sending failed: " + ex.Message);
+                throw;
             }
         }
     }

@@ -177,7 +177,7 @@ namespace jalroNor.PeerReview.InviteAndReffer.Infrastructure.Repositories
                 return;
             }
 
-            var smtp = new SmtpClient
+            using var smtp = new SmtpClient
             {
                 Host = MailConfig.SmtpHost,
                 Port = MailConfig.SmtpPort,
@@ -203,6 +203,7 @@ namespace jalroNor.PeerReview.InviteAndReffer.Infrastructure.Repositories
             {
                 WriteLogs.LogError("Error Occur " + ex.Message);
                 Console.WriteLine("Email sending failed: " + ex.Message);
+                throw;
             }
         }
 

@@ -1,5 +1,5 @@
 // Stand-in for Microsoft SQL Server: it speaks just enough TDS 7.4 over plain TCP for Microsoft.Data.SqlClient
-// to call the stored procedures of 002_Infrastructure/.../DataBase/Schema.sql, and runs them as that file
+// to call the stored procedures of src/.../Infrastructure/DataBase/Schema.sql, and runs them as that file
 // defines them on tables held in memory for the life of the process. Any login is accepted.
 using System.Globalization;
 using System.Net;

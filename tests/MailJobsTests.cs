@@ -53,14 +53,14 @@ public class MailJobsTests(HostFixture host)
 
         Assert.False((await client.PostAsync("/api/HelpSupport/SendEmail?emailId=not-an-address&userName=Ann", null)).IsSuccessStatusCode);
         Assert.False((await client.PostAsync("/api/Invite/Send?emailId=not-an-address&link=l&message=m&userName=Ann", null)).IsSuccessStatusCode);
-        File.Move(MailConfig.path, MailConfig.path + ".away");
+        File.Move(MailConfig.TemplatePath, MailConfig.TemplatePath + ".away");
         try
         {
             (await client.PostAsync("/api/Invite/Send?emailId=guest@example.org&link=l&message=m&userName=Ann", null)).EnsureSuccessStatusCode();
         }
         finally
         {
-            File.Move(MailConfig.path + ".away", MailConfig.path);
+            File.Move(MailConfig.TemplatePath + ".away", MailConfig.TemplatePath);
         }
         Assert.Equal(0, smtp.ReceivedEmailCount);
     }

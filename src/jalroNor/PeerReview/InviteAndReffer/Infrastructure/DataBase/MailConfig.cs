@@ -24,23 +24,23 @@ namespace jalroNor.PeerReview.InviteAndReffer.Infrastructure.DataBase
         /// bool.Parse accepts only "true" or "false", ignoring case.
         /// </summary>
         public static bool EnableSsl { get { return bool.Parse(config["EmailSettings:EnableSsl"]); } }
-        public static string path { get { return config["EmailSettings:TemplatePath"]; } }//TemplatePath
-        public static string subject { get { return config["EmailSettings:Subject"]; } }
+        public static string TemplatePath { get { return config["EmailSettings:TemplatePath"]; } }
+        public static string Subject { get { return config["EmailSettings:Subject"]; } }
         public static string filepath { get { return config["EmailSettings:FilePath"]; } }
 
         /// <summary>
         /// These members read the singular "EmailSetting" section, a separate section from
         /// "EmailSettings" above.
         /// </summary>
-        public static string Frommail { get { return config["EmailSetting:SenderEmail"]; } }
-        public static string password { get { return config["EmailSetting:SenderPassword"]; } }
-        public static string Smtphost { get { return config["EmailSetting:SmtpHost"]; } }
-        public static int Smtpport { get { return int.Parse(config["EmailSetting:SmtpPort"]); } }
-        public static bool Enablessl { get { return bool.Parse(config["EmailSetting:EnableSsl"]); } }
-        public static string temppath { get { return config["EmailSetting:TemplatePath"]; } }
-        public static string Subject { get { return config["EmailSetting:Subject"]; } }
+        public static string SupportFromMail { get { return config["EmailSetting:SenderEmail"]; } }
+        public static string SupportPassword { get { return config["EmailSetting:SenderPassword"]; } }
+        public static string SupportSmtpHost { get { return config["EmailSetting:SmtpHost"]; } }
+        public static int SupportSmtpPort { get { return int.Parse(config["EmailSetting:SmtpPort"]); } }
+        public static bool SupportEnableSsl { get { return bool.Parse(config["EmailSetting:EnableSsl"]); } }
+        public static string SupportTemplatePath { get { return config["EmailSetting:TemplatePath"]; } }
+        public static string SupportSubject { get { return config["EmailSetting:Subject"]; } }
 
-        public static string senderdisplay { get { return config["EmailSetting:SenderDisplay"]; } }
+        public static string SupportSenderDisplay { get { return config["EmailSetting:SenderDisplay"]; } }
         /// <summary>
         /// Top-level "File" key, outside both mail sections.
         /// </summary>

@@ -105,10 +105,10 @@ namespace jalroNor.PeerReview.InviteAndReffer.Infrastructure.Repositories
         {
             // Building the addresses sits outside the try blocks, so a malformed EmailId throws
             // FormatException to the caller.
-            var from = new MailAddress(MailConfig.Frommail, MailConfig.senderdisplay);
+            var from = new MailAddress(MailConfig.SupportFromMail, MailConfig.SupportSenderDisplay);
             var to = new MailAddress(EmailId);
-            string subject = MailConfig.Subject;
-            string templatePath = MailConfig.temppath;
+            string subject = MailConfig.SupportSubject;
+            string templatePath = MailConfig.SupportTemplatePath;
 
             string htmlBody;
 
@@ -130,11 +130,11 @@ namespace jalroNor.PeerReview.InviteAndReffer.Infrastructure.Repositories
             // sender display name.
             using var smtp = new SmtpClient
             {
-                Host = MailConfig.Smtphost,
-                Port = MailConfig.Smtpport,
-                EnableSsl = MailConfig.Enablessl,
+                Host = MailConfig.SupportSmtpHost,
+                Port = MailConfig.SupportSmtpPort,
+                EnableSsl = MailConfig.SupportEnableSsl,
                 UseDefaultCredentials = false,
-                Credentials = new NetworkCredential(MailConfig.Frommail, MailConfig.password,  MailConfig.senderdisplay)
+                Credentials = new NetworkCredential(MailConfig.SupportFromMail, MailConfig.SupportPassword,  MailConfig.SupportSenderDisplay)
             };
 
             using var mail = new MailMessage(from, to)

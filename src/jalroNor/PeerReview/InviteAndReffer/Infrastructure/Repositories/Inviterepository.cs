@@ -156,8 +156,8 @@ namespace jalroNor.PeerReview.InviteAndReffer.Infrastructure.Repositories
             
             var from = new MailAddress(MailConfig.FromMail);
             var to = new MailAddress(emailId);
-            string subject = MailConfig.subject;
-            string templatePath = MailConfig.path;
+            string subject = MailConfig.Subject;
+            string templatePath = MailConfig.TemplatePath;
 
             string htmlBody;
 

@@ -10,7 +10,7 @@ namespace jalroNor.PeerReview.InviteAndReffer.Applications.Interface
     {
         List<DtoPointTransaction> GetTransaction(string UserMail);
         bool AddInviteAndRefereDetails(DtoInvite_Reffer dto);
-        bool AddTransactionDetails(DtoPointTransaction dtos);
+        bool AddTransactionDetails(DtoPointTransaction dto);
         List<DtoInvite_Reffer> GetInviteandRefer(string UserMail);
         /// <summary>
         /// The link and message are passed through unchanged; no return value reports the outcome.

@@ -31,9 +31,9 @@ namespace jalroNor.PeerReview.InviteAndReffer.Applications.Service
             return _invite.AddInviteAndRefereDetails(dto);
         }
 
-        public bool AddTransactionDetails(DtoPointTransaction dtos)
+        public bool AddTransactionDetails(DtoPointTransaction dto)
         {
-            return _invite.AddTransactionDetails(dtos);
+            return _invite.AddTransactionDetails(dto);
         }
         public List<DtoInvite_Reffer> GetInviteandRefer(string UserMail) 
         {

@@ -11,7 +11,7 @@ namespace jalroNor.PeerReview.InviteAndReffer.Infrastructure.Interface
         /// </summary>
         List<DtoPointTransaction> GetTransaction(string UserMail);
         bool AddInviteAndRefereDetails(DtoInvite_Reffer dto);
-        bool AddTransactionDetails(DtoPointTransaction dtos);
+        bool AddTransactionDetails(DtoPointTransaction dto);
         List<DtoInvite_Reffer> GetInviteandRefer(string UserMail);
         void SendInvite(string emailId, string link, string message,string UserName);
         /// <summary>

@@ -52,7 +52,7 @@ namespace jalroNor.PeerReview.InviteAndReffer.Infrastructure.Repositories
             }
         }
 
-        public bool AddTransactionDetails(DtoPointTransaction dtos)
+        public bool AddTransactionDetails(DtoPointTransaction dto)
         {
             using (SqlConnection conn = new SqlConnection(connection))
             {
@@ -62,12 +62,12 @@ namespace jalroNor.PeerReview.InviteAndReffer.Infrastructure.Repositories
                 {
                     cmd.CommandType = System.Data.CommandType.StoredProcedure;
 
-                    cmd.Parameters.AddWithValue("@UserId", dtos.UserId);
-                    cmd.Parameters.AddWithValue("@UserEmail", dtos.UserEmail);
-                    cmd.Parameters.AddWithValue("@Description", dtos.Description);
-                    cmd.Parameters.AddWithValue("@Date", dtos.Date);
-                    cmd.Parameters.AddWithValue("@Points", dtos.Points);
-                    cmd.Parameters.AddWithValue("@PointsBalance", dtos.PointsBalance);
+                    cmd.Parameters.AddWithValue("@UserId", dto.UserId);
+                    cmd.Parameters.AddWithValue("@UserEmail", dto.UserEmail);
+                    cmd.Parameters.AddWithValue("@Description", dto.Description);
+                    cmd.Parameters.AddWithValue("@Date", dto.Date);
+                    cmd.Parameters.AddWithValue("@Points", dto.Points);
+                    cmd.Parameters.AddWithValue("@PointsBalance", dto.PointsBalance);
                     try
                     {
                         cmd.ExecuteNonQuery();

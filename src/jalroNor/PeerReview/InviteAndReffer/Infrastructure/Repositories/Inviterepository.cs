@@ -103,9 +103,9 @@ namespace jalroNor.PeerReview.InviteAndReffer.Infrastructure.Repositories
                         {
                             UserId = Convert.ToInt32(reader["UserId"] != DBNull.Value ? reader["UserId"].ToString() : null),
                             Date = Convert.ToDateTime(reader["Date"] != DBNull.Value ? reader["Date"].ToString() : null),
-                            Description=Convert.ToString(reader["Description"] != DBNull.Value ? reader["Description"].ToString() : null),
-                            Points= Convert.ToString(reader["Points"] != DBNull.Value ? reader["Points"].ToString() : null),
-                            PointsBalance= Convert.ToString(reader["PointsBalance"] != DBNull.Value ? reader["PointsBalance"].ToString() : null)
+                            Description=reader["Description"] != DBNull.Value ? reader["Description"].ToString() : null,
+                            Points= reader["Points"] != DBNull.Value ? reader["Points"].ToString() : null,
+                            PointsBalance= reader["PointsBalance"] != DBNull.Value ? reader["PointsBalance"].ToString() : null
 
 
                         });
@@ -137,9 +137,9 @@ namespace jalroNor.PeerReview.InviteAndReffer.Infrastructure.Repositories
                             UserId=Convert.ToInt32(reader["UserId"] != DBNull.Value ? reader["UserId"].ToString() : null),
                             DateInvited=Convert.ToDateTime(reader ["DateInvited"] != DBNull.Value ? reader["DateInvited"].ToString() : null),
                             DateJoined=Convert.ToDateTime(reader ["DateJoined"] != DBNull.Value ? reader["DateJoined"].ToString() : null),
-                            Email=Convert.ToString(reader["Email"] != DBNull.Value ? reader["Email"].ToString() : null),
-                            PointEarned= Convert.ToString(reader["PointEarned"] != DBNull.Value ? reader["PointEarned"].ToString() : null),
-                            Status= Convert.ToString(reader["Status"] != DBNull.Value ? reader["Status"].ToString() : null),
+                            Email=reader["Email"] != DBNull.Value ? reader["Email"].ToString() : null,
+                            PointEarned= reader["PointEarned"] != DBNull.Value ? reader["PointEarned"].ToString() : null,
+                            Status= reader["Status"] != DBNull.Value ? reader["Status"].ToString() : null,
                         });
                     }
 
